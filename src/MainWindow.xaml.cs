@@ -279,7 +279,7 @@ namespace SequenceDiagram
                         sw.WriteLine("true");
                     }
                     else { sw.WriteLine("false"); }
-                    var Textt = (string)liifeLine.ToolTip;
+                    var Textt = liifeLine.text.Text;
                     sw.WriteLine(Textt);
                     // "Yes"/"No" marks an optional dashed line, and four coordinates follow only
                     // after "Yes". The action block below uses lowercase "yes"/"no", and the
@@ -393,6 +393,13 @@ namespace SequenceDiagram
 
         private void MenuItem_Click(object sender, RoutedEventArgs e)
         {
+            // Как при запуске: одна пустая "Вкладка 1" и "+".
+            Panels.Clear();
+            tabItems.RemoveRange(0, tabItems.Count - 1);
+            AddTabItem();
+            tabCon.DataContext = null;
+            tabCon.DataContext = tabItems;
+            tabCon.SelectedIndex = 0;
         }
 
         /// <summary>
@@ -447,6 +454,8 @@ namespace SequenceDiagram
                         TabItem tab = new TabItem();
                         tab.HeaderTemplate = this.tabCon.FindResource("TabHeader") as DataTemplate;
                         var panel = new WorkPanel();
+                        panel.Width = 1050;
+                        panel.Height = 800;
                         Panels.Add(panel);
                         tab.Content = panel;
 
@@ -478,6 +487,8 @@ namespace SequenceDiagram
                             var lifeLineLeft = sr.ReadLine();
                             Canvas.SetLeft(lift, Convert.ToDouble(lifeLineLeft));
                             Canvas.SetTop(lift, Convert.ToDouble(sr.ReadLine()));
+                            lift.Slot = new Point(Canvas.GetLeft(lift) + 55, Canvas.GetTop(lift) + 25);
+                            panel.LastLifeLinePosition += 130;
                             var endPoint = sr.ReadLine();
                             if (endPoint == "true") lift.AddEnding();
                             var liText = sr.ReadLine();
@@ -515,6 +526,7 @@ namespace SequenceDiagram
                                 double actLeft = Convert.ToDouble(sr.ReadLine());
                                 Canvas.SetLeft(act, actLeft);
                                 Canvas.SetTop(act, Convert.ToDouble(sr.ReadLine()));
+                                act.Slot = new Point(actLeft + act.MaxWidth / 2, Canvas.GetTop(act) + act.Height / 2);
                                 var actLine = sr.ReadLine();
                                 if (actLine == "yes")
                                 {
@@ -572,6 +584,9 @@ namespace SequenceDiagram
                                     }
                                 }
                             }
+                            // Новый фокус встанет под последним, как после перетаскивания.
+                            foreach (Action a in lift.ConnectedActions)
+                                lift.LastActionPoint = Canvas.GetTop(a) + a.Height + 5;
                         }
                         // Resolves each buffered message's source and receiver actions by Guid
                         // across all lifelines of this panel. If an Id matches none, s or r stays
@@ -610,6 +625,7 @@ namespace SequenceDiagram
                             // Only Top is restored. The saved Left value is read but not applied,
                             // and gridWork is left to lay out the message between its two actions.
                             Canvas.SetTop(newMessage, top[lk]);
+                            newMessage.Slot = new Point(Canvas.GetLeft(newMessage) + newMessage.Width / 2, top[lk] + newMessage.Height / 2 + 10);
                             newMessage.gridWork();
                             if (conLi[lk] == "yes")
                             {
