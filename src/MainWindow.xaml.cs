@@ -483,7 +483,7 @@ namespace SequenceDiagram
                         for (int i = 0; i < countOfLIne; i++)
                         {
                             LifeLine lift = new LifeLine(panel);
-                            lift.Height = Convert.ToInt32(sr.ReadLine());
+                            lift.Height = Convert.ToDouble(sr.ReadLine());
                             var lifeLineLeft = sr.ReadLine();
                             Canvas.SetLeft(lift, Convert.ToDouble(lifeLineLeft));
                             Canvas.SetTop(lift, Convert.ToDouble(sr.ReadLine()));
@@ -521,7 +521,7 @@ namespace SequenceDiagram
                                 Guid guid_a = new Guid(sr.ReadLine());
                                 Action act = new Action(lift);
                                 act.Id = guid_a;
-                                int act_h = Convert.ToInt32(sr.ReadLine());
+                                double act_h = Convert.ToDouble(sr.ReadLine());
                                 act.Height = act_h;
                                 double actLeft = Convert.ToDouble(sr.ReadLine());
                                 Canvas.SetLeft(act, actLeft);
