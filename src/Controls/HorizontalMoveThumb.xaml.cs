@@ -74,23 +74,26 @@ namespace SequenceDiagram.Controls
                 item.ConnectedLine.X1 = item.Slot.X;
                 item.ConnectedLine.Y1 = item.Slot.Y;
             }
+            if (item.EndPoint != null)
+                item.EndPoint.Slot.X = Canvas.GetLeft(item.EndPoint) + 12.5;
 
             // A layout pass runs before the message lines below are redrawn.
             item.ParentPanel.UpdateLayout();
             //линии сообщений перемещаются вместе с объектом
             for (int i = 0; i < item.ConnectedActions.Count; i++)
             {
+                item.ConnectedActions[i].Slot.X = Canvas.GetLeft(item.ConnectedActions[i]) + item.ConnectedActions[i].MaxWidth / 2;
                 if (item.ConnectedActions[i].ConnectedLine != null)
                      item.ConnectedActions[i].ConnectedLine.X1 = Canvas.GetLeft(item) + item.MaxWidth / 2;
                 for (int j = 0; j < item.ConnectedActions[i].ConnectedMessages.Count; j++)
                 {
                     item.ConnectedActions[i].ConnectedMessages[j].DrawLine();
+                    // A message's slot is recomputed from its own Left and Width before its
+                    // comment line end is moved.
+                    item.ConnectedActions[i].ConnectedMessages[j].Slot.X
+                        = Canvas.GetLeft(item.ConnectedActions[i].ConnectedMessages[j]) + item.ConnectedActions[i].ConnectedMessages[j].Width / 2;
                     if (item.ConnectedActions[i].ConnectedMessages[j].ConnectedLine != null)
                     {
-                        // A message's slot is recomputed from its own Left and Width before its
-                        // comment line end is moved.
-                        item.ConnectedActions[i].ConnectedMessages[j].Slot.X
-                            = Canvas.GetLeft(item.ConnectedActions[i].ConnectedMessages[j]) + item.ConnectedActions[i].ConnectedMessages[j].Width / 2;
                         item.ConnectedActions[i].ConnectedMessages[j].ConnectedLine.X1
                             = item.ConnectedActions[i].ConnectedMessages[j].Slot.X;
                     }
