@@ -656,6 +656,7 @@ namespace SequenceDiagram
                             com.text.Text = ctext;
                             panel.Comments.Add(com);
                             panel.Children.Add(com);
+                            com.Slot = new Point(cleft + 55, ctop + 25);
                             var coonnC = sr.ReadLine();
                             if (coonnC == "true")
                             {

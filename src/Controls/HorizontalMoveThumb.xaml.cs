@@ -75,7 +75,11 @@ namespace SequenceDiagram.Controls
                 item.ConnectedLine.Y1 = item.Slot.Y;
             }
             if (item.EndPoint != null)
+            {
                 item.EndPoint.Slot.X = Canvas.GetLeft(item.EndPoint) + 12.5;
+                if (item.EndPoint.ConnectedLine != null)
+                    item.EndPoint.ConnectedLine.X1 = item.EndPoint.Slot.X;
+            }
 
             // A layout pass runs before the message lines below are redrawn.
             item.ParentPanel.UpdateLayout();

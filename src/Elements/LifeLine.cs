@@ -183,12 +183,13 @@ namespace SequenceDiagram.Elements
         void LifeLine_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             lineText.Y2 = this.ActualHeight - 50;
-            // AddEnding does nothing while an ending exists and positions it only on creation. It
-            // is therefore removed and re-added to sit at the new bottom edge.
+            // The same ending moves to the new bottom edge, so its comment link stays.
             if (EndPoint != null)
             {
-                this.RemoveEnding();
-                this.AddEnding();
+                Canvas.SetTop(EndPoint, Canvas.GetTop(this) + this.ActualHeight - 12.5);
+                EndPoint.Slot.Y = Canvas.GetTop(EndPoint) + 12.5;
+                if (EndPoint.ConnectedLine != null)
+                    EndPoint.ConnectedLine.Y1 = EndPoint.Slot.Y;
             }
         }
         /// <summary>
@@ -300,6 +301,17 @@ namespace SequenceDiagram.Elements
         {
             if (this.EndPoint != null)
             {
+                // A comment linked to the ending goes with its dashed line.
+                if (this.EndPoint.ConnectedLine != null)
+                {
+                    for (int i = 0; i < ParentPanel.Comments.Count; i++)
+                        if (ParentPanel.Comments[i].ConnectedComment == EndPoint.ConnectedLine)
+                        {
+                            ParentPanel.Children.Remove(ParentPanel.Comments[i]);
+                            ParentPanel.Comments.RemoveAt(i);
+                        }
+                    this.ParentPanel.Children.Remove(EndPoint.ConnectedLine);
+                }
                 this.ParentPanel.Children.Remove(this.EndPoint);
                 this.EndPoint = null;
                 return true;
