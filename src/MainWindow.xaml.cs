@@ -80,8 +80,8 @@ namespace SequenceDiagram
             {
                 tab.Header = string.Format("Вкладка {0}", count);
                 header = tab.Header.ToString();
-                // Name is the key that btnDeleteTabItem_Click uses to find the tab, so spaces are
-                // stripped. An empty header yields an empty Name.
+                // A non-empty Name marks a tab that was added. It stays "ВкладкаN" whatever header
+                // the user gives, because a Name takes letters, digits and "_" only.
                 tab.Name = header.Replace(" ", string.Empty);
             }
 
@@ -95,7 +95,6 @@ namespace SequenceDiagram
                 {
                     tab.Header = addtext.txtTitle.Text.Trim();
                     header = tab.Header.ToString();
-                    tab.Name = header.Replace(" ", string.Empty);
                 }
                 else
                 {
@@ -107,7 +106,7 @@ namespace SequenceDiagram
                 }
             }
             // The template places a close button next to the header, and that button passes this
-            // tab's Name as its CommandParameter.
+            // tab itself as its CommandParameter.
             tab.HeaderTemplate = this.tabCon.FindResource("TabHeader") as DataTemplate;
 
             var panel = new WorkPanel();
@@ -125,8 +124,8 @@ namespace SequenceDiagram
             return tab;
         }
         /// <summary>
-        /// Double-clicking a tab renames only its Header. Name keeps its old value, so the close
-        /// button still finds the tab under its original name.
+        /// Double-clicking a tab renames only its Header. Name keeps its old value; the close
+        /// button does not need it, as it passes the tab itself.
         /// </summary>
         void tab_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
@@ -140,13 +139,11 @@ namespace SequenceDiagram
             }
         }
         /// <summary>
-        /// Finds the tab by the Name passed from the header template. SingleOrDefault throws if two
-        /// tabs share that Name, so Names must be unique.
+        /// The header template passes the tab itself, so tabs with the same name are told apart.
         /// </summary>
         private void btnDeleteTabItem_Click(object sender, RoutedEventArgs e)
         {
-            string tabName = ((System.Windows.Controls.Button)sender).CommandParameter.ToString();
-            var tabItem = tabCon.Items.Cast<TabItem>().Where(i => i.Name.Equals(tabName)).SingleOrDefault();
+            var tabItem = ((System.Windows.Controls.Button)sender).CommandParameter as TabItem;
             
             if (tabItem != null)
             {
@@ -249,7 +246,7 @@ namespace SequenceDiagram
         private void ExportToFormat(string path)
         {
             FileInfo t = new FileInfo(path);
-            StreamWriter sw = t.CreateText();
+            using StreamWriter sw = t.CreateText();
             int countVkladok = Panels.Count();
             // The first line is the tab count. It is followed by one "Vkladka Start" ...
             // "EndVkladka" block per panel, and the header is taken from tabItems at the same
@@ -417,7 +414,7 @@ namespace SequenceDiagram
                 if (openFileDialog.ShowDialog() == true)
                 {
                     filename = openFileDialog.FileName;
-                    StreamReader sr = new StreamReader(filename);
+                    using StreamReader sr = new StreamReader(filename);
                     int CountOfVkladkas = Convert.ToInt32(sr.ReadLine());
                     // New lists and a new "+" tab are created rather than clearing the old ones.
                     // The previous tabs are dropped when DataContext is rebound.
@@ -466,10 +463,10 @@ namespace SequenceDiagram
                         string newTabName = sr.ReadLine();
                         tab.Header = newTabName;
 
-                        // The tab is selected only when its Name is non-empty. The panel is then
-                        // fetched back by SelectedIndex, which equals the index just added to
-                        // Panels because "+" is last.
-                        tab.Name = newTabName.Replace(" ", string.Empty);
+                        // The tab gets a Name as AddTabItem gives it, not the header, which may not be
+                        // a valid Name. So it is always selected, and the panel fetched back by
+                        // SelectedIndex is its own, because "+" is last.
+                        tab.Name = string.Format("Вкладка{0}", count1);
 
                         if (tab.Name != "")
                         {
@@ -488,7 +485,7 @@ namespace SequenceDiagram
                             Canvas.SetLeft(lift, Convert.ToDouble(lifeLineLeft));
                             Canvas.SetTop(lift, Convert.ToDouble(sr.ReadLine()));
                             lift.Slot = new Point(Canvas.GetLeft(lift) + 55, Canvas.GetTop(lift) + 25);
-                            panel.LastLifeLinePosition += 130;
+                            panel.SetLastLifeLinePosition();
                             var endPoint = sr.ReadLine();
                             if (endPoint == "true") lift.AddEnding();
                             var liText = sr.ReadLine();
@@ -584,9 +581,8 @@ namespace SequenceDiagram
                                     }
                                 }
                             }
-                            // Новый фокус встанет под последним, как после перетаскивания.
-                            foreach (Action a in lift.ConnectedActions)
-                                lift.LastActionPoint = Canvas.GetTop(a) + a.Height + 5;
+                            // Новый фокус встанет под самым нижним, как после перетаскивания.
+                            lift.SetLastActionPoint();
                         }
                         // Resolves each buffered message's source and receiver actions by Guid
                         // across all lifelines of this panel. If an Id matches none, s or r stays
@@ -787,9 +783,9 @@ namespace SequenceDiagram
             if (Panels[tabCon.SelectedIndex].LifeLines.Count < Panels[tabCon.SelectedIndex].CountOfLines)
             {
                 LifeLine lifeLine = new LifeLine(Panels[tabCon.SelectedIndex]);
-                // Each new lifeline is placed 130 units to the right of the previous one, so after
-                // the position is advanced the next one starts from the new value.
-                Panels[tabCon.SelectedIndex].LastLifeLinePosition += 130;
+                // The next lifeline goes to the first free place, 130 units apart from 20, so it
+                // never lands on one that stands there.
+                Panels[tabCon.SelectedIndex].SetLastLifeLinePosition();
             }
             else
                 MessageBox.Show("Максимальное число линий жизни", "Внимание", MessageBoxButton.OK, MessageBoxImage.Information);

@@ -34,7 +34,8 @@ namespace SequenceDiagram
                 // all spaces removed, so a name of only spaces is refused.
                 TabItem result = tabItems.Find(t => t.Header.ToString() == str);
                 str = str.Replace(" ", string.Empty);
-                if (rename)
+                // An empty name skips this and gets the empty-name message below.
+                if (rename && str != "")
                 {
                     // The tab's own header is blanked so that keeping the same name on rename is
                     // not a duplicate.

@@ -44,9 +44,10 @@ namespace SequenceDiagram.Controls
                 }
 
 
-                // Height is read rather than ActualHeight because Height was just assigned, while
-                // ActualHeight changes only after layout. Top 100 with Height 60 gives 165.
-                designerItem.ParentLifeLine.LastActionPoint = Canvas.GetTop(designerItem) + designerItem.Height + 5;
+                // LastActionPoint goes 5 below the lowest action. Height is read rather than
+                // ActualHeight because Height was just assigned, while ActualHeight changes only
+                // after layout.
+                designerItem.ParentLifeLine.SetLastActionPoint();
 
                 for (int i = 0; i < designerItem.ConnectedMessages.Count; i++)
                 {

@@ -116,9 +116,9 @@ namespace SequenceDiagram.Controls
                     }
                 }
                 
-                // After every drop LastActionPoint is set 5 below this action's bottom. Top 100
-                // with ActualHeight 40 gives 145.
-                item.ParentLifeLine.LastActionPoint = Canvas.GetTop(item) + item.ActualHeight + 5;
+                // After every drop LastActionPoint is set 5 below the lowest action's bottom, so a
+                // new action does not land on an action below this one.
+                item.ParentLifeLine.SetLastActionPoint();
                 #endregion
             }
 

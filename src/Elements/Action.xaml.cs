@@ -107,8 +107,17 @@ namespace SequenceDiagram.Elements
         //действие при нажатии кнопки удалить сообщения объекта
         private void DelMes_Click(object sender, RoutedEventArgs e)
         {
-            // This menu item also takes the attached comment line off the panel.
+            // This menu item also takes the attached comment line off the panel, and unlinks the
+            // comment, so both can be linked again.
             ParentPanel.Children.Remove(ConnectedLine);
+            if (ConnectedLine != null)
+                foreach (Comment c in ParentPanel.Comments)
+                    if (c.ConnectedComment == ConnectedLine)
+                    {
+                        c.ConnectedComment = null;
+                        c.IsConnected = false;
+                    }
+            ConnectedLine = null;
             DeleteConnections();
         }
         //удаляем со страницы привязанные объекты
@@ -224,7 +233,7 @@ namespace SequenceDiagram.Elements
         // DragThumbTemplate.  This enables animation, styling,
         // binding, etc...
         public static readonly DependencyProperty DragThumbTemplateProperty =
-            DependencyProperty.RegisterAttached("VerticalThumb",
+            DependencyProperty.RegisterAttached("DragThumbTemplate",
             typeof(ControlTemplate), typeof(Action));
         #endregion
     }

@@ -19,7 +19,7 @@ namespace SequenceDiagram.Elements
         /// Registered as an attached property, so the drag-thumb template can be set on any
         /// UIElement and not only on a Comment.
         /// </summary>
-        public static readonly DependencyProperty DragThumbTemplateProperty = DependencyProperty.RegisterAttached("MoveThumb", typeof(ControlTemplate), typeof(Comment));
+        public static readonly DependencyProperty DragThumbTemplateProperty = DependencyProperty.RegisterAttached("DragThumbTemplate", typeof(ControlTemplate), typeof(Comment));
         public readonly Guid Id;
         public string Text;
         public WorkPanel ParentPanel;
@@ -238,6 +238,9 @@ namespace SequenceDiagram.Elements
                 {
                     ParentPanel.LifeLines[i].ConnectedLine = null;//удаляем связь
                 }
+                //если комментарий привязан к концу линии жизни
+                if (ParentPanel.LifeLines[i].EndPoint != null && ParentPanel.LifeLines[i].EndPoint.ConnectedLine == ConnectedComment)
+                    ParentPanel.LifeLines[i].EndPoint.ConnectedLine = null;//удаляем связь
                 for (int j = 0; j < ParentPanel.LifeLines[i].ConnectedActions.Count; j++)
                 {
                     if (ParentPanel.LifeLines[i].ConnectedActions[j].ConnectedLine == ConnectedComment)//если комментарий содержится в действии
@@ -257,6 +260,9 @@ namespace SequenceDiagram.Elements
             ParentPanel.Children.Remove(this);//удаляем комментарий с диаграмы
             ParentPanel.Comments.Remove(this);//удаляем комментарий из колллекции комментариев
             ParentPanel.Children.Remove(ConnectedComment);//удаляем линии на диаграме
+            //удаленный комментарий больше не ждет привязки
+            if (ParentPanel.ActiveComment == this)
+                ParentPanel.CommentConnectionAdding = false;
         }
 
         #endregion

@@ -42,6 +42,9 @@ namespace SequenceDiagram.Elements
             // link.
             if (ParentLifeLine.ParentPanel.CommentConnectionAdding)
             {
+                // An ending holds at most one comment link, as a lifeline does; the mode stays on.
+                if (ConnectedLine != null)
+                    return;
                 Line newline = new Line();
                 newline.X1 = Slot.X;
                 newline.Y1 = Slot.Y;

@@ -49,7 +49,7 @@ namespace SequenceDiagram.Elements
             Canvas.SetZIndex(this, 2);
             Canvas.SetTop(this, 20);
             // Lifelines are placed at the panel's LastLifeLinePosition. Deleting one moves that
-            // position back by 130.
+            // position to the first free place.
             Canvas.SetLeft(this, this.ParentPanel.LastLifeLinePosition);
             this.Style = (Style)this.FindResource("LifeLineStyle");
             this.ParentPanel.Children.Add(this);
@@ -149,7 +149,7 @@ namespace SequenceDiagram.Elements
            ParentPanel.Children.Remove(this);
             ParentPanel.Children.Remove(ConnectedLine);
             ParentPanel.LifeLines.Remove(this);
-            ParentPanel.LastLifeLinePosition -= 130;
+            ParentPanel.SetLastLifeLinePosition();
         }
         void del_Click(object sender, RoutedEventArgs e)
         {
@@ -237,7 +237,7 @@ namespace SequenceDiagram.Elements
         }
 
         public static readonly DependencyProperty DragThumbTemplateProperty =
-            DependencyProperty.RegisterAttached("HorizontalThumb",
+            DependencyProperty.RegisterAttached("DragThumbTemplate",
             typeof(ControlTemplate),
             typeof(LifeLine));
 
@@ -259,6 +259,16 @@ namespace SequenceDiagram.Elements
             // always returns true.
             LastActionPoint += 55;
             return true;
+        }
+        /// <summary>
+        /// Puts LastActionPoint 5 below the lowest action, so the next action goes under all of
+        /// them. With no actions it is 80, as at the start.
+        /// </summary>
+        public void SetLastActionPoint()
+        {
+            LastActionPoint = 80;
+            for (int i = 0; i < ConnectedActions.Count; i++)
+                LastActionPoint = Math.Max(LastActionPoint, Canvas.GetTop(ConnectedActions[i]) + ConnectedActions[i].Height + 5);
         }
         public bool RemoveAction(Action elem)
         {
@@ -323,15 +333,19 @@ namespace SequenceDiagram.Elements
         }
         public void SetBoardPoint()
         {
-            // Each pass overwrites MinHeight from the lower of two neighbouring actions, taking
-            // its bottom minus 20. An empty list leaves MinHeight unchanged.
+            // Each pass sets MinHeight from the lower of the lowest action so far and the next one,
+            // taking its bottom minus 20. An empty list leaves MinHeight unchanged.
+            int low = 0;
             for (int i = 1; i < ConnectedActions.Count; i++)
             {
                 double tmp = Canvas.GetTop(ConnectedActions[i]);
-                if (Canvas.GetTop(ConnectedActions[i - 1]) > Canvas.GetTop(ConnectedActions[i]))
-                    this.MinHeight = Canvas.GetTop(ConnectedActions[i - 1]) + ConnectedActions[i - 1].ActualHeight-20;
+                if (Canvas.GetTop(ConnectedActions[low]) > Canvas.GetTop(ConnectedActions[i]))
+                    this.MinHeight = Canvas.GetTop(ConnectedActions[low]) + ConnectedActions[low].ActualHeight-20;
                 else
+                {
+                    low = i;
                     this.MinHeight = Canvas.GetTop(ConnectedActions[i]) + ConnectedActions[i].ActualHeight-20;
+                }
             }
             // A single action sets MinHeight directly; for example, top 135 and height 40 give
             // 155.

@@ -16,7 +16,7 @@ namespace SequenceDiagram.Elements
     [TemplatePart(Name = "PART_VerticalThumb", Type = typeof(VerticalMoveThumb))]
     public class Message:ContentControl
     {
-        public static readonly DependencyProperty DragThumbTemplateProperty = DependencyProperty.RegisterAttached("VerticalThumb", typeof(ControlTemplate), typeof(Message));
+        public static readonly DependencyProperty DragThumbTemplateProperty = DependencyProperty.RegisterAttached("DragThumbTemplate", typeof(ControlTemplate), typeof(Message));
         public bool IsConnected;//привязан ли комментарий
         public Action Source;//действие источник
         public string Text;//текст сообщения
@@ -229,7 +229,7 @@ namespace SequenceDiagram.Elements
                 }
                 else
                 {
-                    NonTop = Canvas.GetTop(Receiver) + Source.Height - 16;
+                    NonTop = Canvas.GetTop(Receiver) + Receiver.Height - 16;
                 }
             }
             return true;

@@ -51,6 +51,16 @@ namespace SequenceDiagram.Tools
             Source = null;
             Receiver = null;
         }
+        /// <summary>
+        /// Puts LastLifeLinePosition at the first place, from 20 in steps of 130, where no lifeline
+        /// stands, so a new lifeline takes a freed place and never lands on another.
+        /// </summary>
+        public void SetLastLifeLinePosition()
+        {
+            LastLifeLinePosition = 20;
+            while (LifeLines.Exists(l => Math.Abs(Canvas.GetLeft(l) - LastLifeLinePosition) < 110))
+                LastLifeLinePosition += 130;
+        }
         #region Events
         protected override void OnMouseDown(MouseButtonEventArgs e)
         {
