@@ -618,11 +618,11 @@ namespace SequenceDiagram
                             newMessage.Text = Mtext[lk];
 
 
-                            // Only Top is restored. The saved Left value is read but not applied,
-                            // and gridWork is left to lay out the message between its two actions.
+                            // Only Top is restored. The saved Left value is read but not applied, as
+                            // the message is laid out between its two actions; UpdateText shows its text.
                             Canvas.SetTop(newMessage, top[lk]);
                             newMessage.Slot = new Point(Canvas.GetLeft(newMessage) + newMessage.Width / 2, top[lk] + newMessage.Height / 2 + 10);
-                            newMessage.gridWork();
+                            newMessage.UpdateText();
                             if (conLi[lk] == "yes")
                             {
                                 Line l = new Line();
@@ -666,7 +666,7 @@ namespace SequenceDiagram
                                     // text; if several lines match, the last one wins.
                                     if (coonnX == connectedLines[j].X2 && coonnY == connectedLines[j].Y2)
                                     {
-                                        com.ConnectedComment = connectedLines[j];
+                                        com.ConnectedLine = connectedLines[j];
                                         com.Slot.X = coonnX;
                                         com.Slot.Y = coonnY;
                                     }

@@ -37,10 +37,10 @@ namespace SequenceDiagram.Controls
                 // Slot and the link end are recomputed after snapping back; otherwise the dashed
                 // line would still point at the dropped spot.
                 element.Slot = new Point(Canvas.GetLeft(element) + 55, Canvas.GetTop(element) + 25);
-                if (element.ConnectedComment != null)
+                if (element.ConnectedLine != null)
                 {
-                    element.ConnectedComment.X2 = element.Slot.X;
-                    element.ConnectedComment.Y2 = element.Slot.Y;
+                    element.ConnectedLine.X2 = element.Slot.X;
+                    element.ConnectedLine.Y2 = element.Slot.Y;
                 }
             }
         }
@@ -63,10 +63,10 @@ namespace SequenceDiagram.Controls
                 // Slot sits 55 right of and 25 below the top-left corner. The linked line's X2/Y2
                 // end follows it on every step.
                 element.Slot = new Point(Canvas.GetLeft(element) + 55, Canvas.GetTop(element) + 25);
-                if (element.ConnectedComment != null)
+                if (element.ConnectedLine != null)
                 {
-                    element.ConnectedComment.X2 = element.Slot.X;
-                    element.ConnectedComment.Y2 = element.Slot.Y;
+                    element.ConnectedLine.X2 = element.Slot.X;
+                    element.ConnectedLine.Y2 = element.Slot.Y;
                 }
             }
         }

@@ -112,9 +112,9 @@ namespace SequenceDiagram.Elements
             ParentPanel.Children.Remove(ConnectedLine);
             if (ConnectedLine != null)
                 foreach (Comment c in ParentPanel.Comments)
-                    if (c.ConnectedComment == ConnectedLine)
+                    if (c.ConnectedLine == ConnectedLine)
                     {
-                        c.ConnectedComment = null;
+                        c.ConnectedLine = null;
                         c.IsConnected = false;
                     }
             ConnectedLine = null;
@@ -195,7 +195,7 @@ namespace SequenceDiagram.Elements
                 ConnectedLine = newline;
                 // Z-index 0 draws the line beneath the elements.
                 Panel.SetZIndex(newline,0);
-                ParentPanel.ActiveComment.ConnectedComment = newline;
+                ParentPanel.ActiveComment.ConnectedLine = newline;
                 ParentPanel.ActiveComment.IsConnected = true;
                 ParentPanel.Children.Add(newline);
                 ParentPanel.CommentConnectionAdding = false;

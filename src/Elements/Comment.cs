@@ -30,7 +30,7 @@ namespace SequenceDiagram.Elements
         /// </summary>
         public Point Slot;//точка у стрелочки комментария
         public bool IsConnected;//привязан ли комментарий
-        public Line ConnectedComment;//линия к треуголнику в LifeLine
+        public Line ConnectedLine;//линия к треуголнику в LifeLine
 
         //инициализация комментария
         public Comment(WorkPanel p)
@@ -230,27 +230,27 @@ namespace SequenceDiagram.Elements
         private void Del_Click(Object sender, RoutedEventArgs e)
         {
             // Every lifeline, action and message holding this comment's connector has its
-            // reference cleared. If the comment was never connected, ConnectedComment is null and
+            // reference cleared. If the comment was never connected, ConnectedLine is null and
             // the only matches are items that already hold null, so nothing changes.
             for (int i = 0; i < ParentPanel.LifeLines.Count; i++)
             {
-                if (ParentPanel.LifeLines[i].ConnectedLine == ConnectedComment)//если комментарий содержится в ЛЖ
+                if (ParentPanel.LifeLines[i].ConnectedLine == ConnectedLine)//если комментарий содержится в ЛЖ
                 {
                     ParentPanel.LifeLines[i].ConnectedLine = null;//удаляем связь
                 }
                 //если комментарий привязан к концу линии жизни
-                if (ParentPanel.LifeLines[i].EndPoint != null && ParentPanel.LifeLines[i].EndPoint.ConnectedLine == ConnectedComment)
+                if (ParentPanel.LifeLines[i].EndPoint != null && ParentPanel.LifeLines[i].EndPoint.ConnectedLine == ConnectedLine)
                     ParentPanel.LifeLines[i].EndPoint.ConnectedLine = null;//удаляем связь
                 for (int j = 0; j < ParentPanel.LifeLines[i].ConnectedActions.Count; j++)
                 {
-                    if (ParentPanel.LifeLines[i].ConnectedActions[j].ConnectedLine == ConnectedComment)//если комментарий содержится в действии
+                    if (ParentPanel.LifeLines[i].ConnectedActions[j].ConnectedLine == ConnectedLine)//если комментарий содержится в действии
                     {
                         ParentPanel.LifeLines[i].ConnectedActions[j].ConnectedLine = null;//удаляем связь
                     }
                     for (int g = 0; g < ParentPanel.LifeLines[i].ConnectedActions[j].ConnectedMessages.Count; g++)
                     {
                         //если комментарий содержится в сообщении
-                        if (ParentPanel.LifeLines[i].ConnectedActions[j].ConnectedMessages[g].ConnectedLine == ConnectedComment)
+                        if (ParentPanel.LifeLines[i].ConnectedActions[j].ConnectedMessages[g].ConnectedLine == ConnectedLine)
                         {
                             ParentPanel.LifeLines[i].ConnectedActions[j].ConnectedMessages[g].ConnectedLine = null;//удаляем связь
                         }
@@ -259,7 +259,7 @@ namespace SequenceDiagram.Elements
             }
             ParentPanel.Children.Remove(this);//удаляем комментарий с диаграмы
             ParentPanel.Comments.Remove(this);//удаляем комментарий из колллекции комментариев
-            ParentPanel.Children.Remove(ConnectedComment);//удаляем линии на диаграме
+            ParentPanel.Children.Remove(ConnectedLine);//удаляем линии на диаграме
             //удаленный комментарий больше не ждет привязки
             if (ParentPanel.ActiveComment == this)
                 ParentPanel.CommentConnectionAdding = false;
@@ -268,7 +268,7 @@ namespace SequenceDiagram.Elements
         #endregion
 
         //получение типа комментария
-        public EType GetElemenType()
+        public EType GetElementType()
         {
             return EType.Comment;
         }

@@ -58,7 +58,7 @@ namespace SequenceDiagram.Elements
                 newline.StrokeThickness = 1;
                 ConnectedLine = newline;
                 Panel.SetZIndex(newline,0);
-                ParentLifeLine.ParentPanel.ActiveComment.ConnectedComment = newline;
+                ParentLifeLine.ParentPanel.ActiveComment.ConnectedLine = newline;
                 ParentLifeLine.ParentPanel.ActiveComment.IsConnected = true;
                 ParentLifeLine.ParentPanel.CommentConnectionAdding = false;
                 ParentLifeLine.ParentPanel.Children.Add(newline);

@@ -141,7 +141,7 @@ namespace SequenceDiagram.Elements
            RemoveEnding();
            if (ConnectedLine != null)
                for (int k = 0; k < ParentPanel.Comments.Count; k++)
-                   if (ParentPanel.Comments[k].ConnectedComment == this.ConnectedLine)
+                   if (ParentPanel.Comments[k].ConnectedLine == this.ConnectedLine)
                    {
                        ParentPanel.Children.Remove(ParentPanel.Comments[k]);
                        ParentPanel.Comments.RemoveAt(k);
@@ -229,7 +229,7 @@ namespace SequenceDiagram.Elements
                 ConnectedLine = myLine;
                 // Z-index 0 keeps the dashed link under the lifelines, which sit at 2.
                 Canvas.SetZIndex(myLine, 0);
-                ParentPanel.ActiveComment.ConnectedComment = myLine;
+                ParentPanel.ActiveComment.ConnectedLine = myLine;
                 ParentPanel.Children.Add(myLine);
                 ParentPanel.ActiveComment.IsConnected = true;
                 ParentPanel.CommentConnectionAdding = false;
@@ -276,7 +276,7 @@ namespace SequenceDiagram.Elements
             if (elem.ConnectedLine != null)
             {
                 for (int i = 0; i < ParentPanel.Comments.Count; i++)
-                    if (ParentPanel.Comments[i].ConnectedComment == elem.ConnectedLine)
+                    if (ParentPanel.Comments[i].ConnectedLine == elem.ConnectedLine)
                     {
                         ParentPanel.Children.Remove(ParentPanel.Comments[i]);
                         ParentPanel.Comments.RemoveAt(i);
@@ -315,7 +315,7 @@ namespace SequenceDiagram.Elements
                 if (this.EndPoint.ConnectedLine != null)
                 {
                     for (int i = 0; i < ParentPanel.Comments.Count; i++)
-                        if (ParentPanel.Comments[i].ConnectedComment == EndPoint.ConnectedLine)
+                        if (ParentPanel.Comments[i].ConnectedLine == EndPoint.ConnectedLine)
                         {
                             ParentPanel.Children.Remove(ParentPanel.Comments[i]);
                             ParentPanel.Comments.RemoveAt(i);

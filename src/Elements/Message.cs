@@ -64,7 +64,7 @@ namespace SequenceDiagram.Elements
             Source.ConnectedMessages.Add(this);//добавление сообщения источнику
             Receiver.ConnectedMessages.Add(this);//добавление сообщения приемнику
             //установка точки для комментария
-            Slot = new Point(Canvas.GetLeft(this) + (this).Width / 2, Canvas.GetTop(this) + (this).Height / 2 + 10);
+            Slot = new Point(Canvas.GetLeft(this) + Width / 2, Canvas.GetTop(this) + Height / 2 + 10);
         }
 
         #region Обработчики событий
@@ -96,7 +96,7 @@ namespace SequenceDiagram.Elements
                 this.ConnectedLine = commentLine;
                 // Z-order 0 puts the connector under comments (1) and messages (2).
                 Panel.SetZIndex(commentLine, 0);
-                Source.ParentPanel.ActiveComment.ConnectedComment = commentLine;//привязка к комментарию
+                Source.ParentPanel.ActiveComment.ConnectedLine = commentLine;//привязка к комментарию
                 Source.ParentPanel.ActiveComment.IsConnected = true;//комментарий привязан
                 Source.ParentPanel.Children.Add(commentLine);
                 // Leaving connection mode here keeps the next click on another message from
@@ -134,7 +134,7 @@ namespace SequenceDiagram.Elements
                 //ищем его
                 for (int i = 0; i < Source.ParentPanel.Comments.Count; i++)
                 {
-                    if (Source.ParentPanel.Comments[i].ConnectedComment == ConnectedLine)//если нашли
+                    if (Source.ParentPanel.Comments[i].ConnectedLine == ConnectedLine)//если нашли
                     {
                         Source.ParentPanel.Children.Remove(Source.ParentPanel.Comments[i]);//удаляем комментарий из диаграммы
                         Source.ParentPanel.Comments.RemoveAt(i);//и из колллекции комментариев
@@ -164,11 +164,11 @@ namespace SequenceDiagram.Elements
                 this.Text = dialog.InputTitle;       
             }
             // This also runs after a cancelled dialog and simply reapplies the current Text.
-            gridWork();
+            UpdateText();
         }
 
-        //работа через grid
-        public void gridWork()
+        //вывод текста сообщения
+        public void UpdateText()
         {
             StackPanel panel = Content as StackPanel;//блок текста
             // Content is the StackPanel built by DrawLine, so before the first draw there is
