@@ -175,7 +175,7 @@ namespace SequenceDiagram
         /// Renders the panel to a 96-dpi PNG. The bitmap size is ActualWidth/ActualHeight truncated
         /// to whole pixels, so the panel must already be laid out, or the size is 0.
         /// </summary>
-        private void CreateSaveBitmap(WorkPanel workPanel, string filename, Boolean vz)
+        private void CreateSaveBitmap(WorkPanel workPanel, string filename, Boolean watermark)
         {
             RenderTargetBitmap renderTargetBitmap = new RenderTargetBitmap((Int32)workPanel.ActualWidth, (Int32)workPanel.ActualHeight, 96, 96, PixelFormats.Pbgra32);
             // Measure and Arrange at the current size make the panel render at the origin of the
@@ -183,20 +183,20 @@ namespace SequenceDiagram
             workPanel.Measure(new System.Windows.Size((int)workPanel.ActualWidth, (int)workPanel.ActualHeight));
             workPanel.Arrange(new Rect(new System.Windows.Size((int)workPanel.ActualWidth, (int)workPanel.ActualHeight)));
             renderTargetBitmap.Render(workPanel);
-            // When vz is true, the same text is drawn at all four corners, using Width/Height
+            // When watermark is true, the same text is drawn at all four corners, using Width/Height
             // instead of Actual size. With the 1050x800 panel, the points are (10,0), (10,780),
             // (1000,0) and (1000,780).
-            if (vz)
+            if (watermark)
             {
-                FormattedText ftxt1 = new FormattedText("XYZ-000", System.Globalization.CultureInfo.GetCultureInfo("en-us"), System.Windows.FlowDirection.LeftToRight, new Typeface(this.FontFamily, FontStyles.Normal, FontWeights.Thin, new FontStretch()), this.FontSize, System.Windows.Media.Brushes.Chocolate);
-                DrawingVisual drawingVisual2 = new DrawingVisual();
-                DrawingContext drawingContext2 = drawingVisual2.RenderOpen();
-                drawingContext2.DrawText(ftxt1, new System.Windows.Point(10, 0));
-                drawingContext2.DrawText(ftxt1, new System.Windows.Point(10, (int)workPanel.Height - 20));
-                drawingContext2.DrawText(ftxt1, new System.Windows.Point((int)workPanel.Width - 50, 0));
-                drawingContext2.DrawText(ftxt1, new System.Windows.Point((int)workPanel.Width - 50, (int)workPanel.Height - 20));
-                drawingContext2.Close();
-                renderTargetBitmap.Render(drawingVisual2);
+                FormattedText watermarkText = new FormattedText("XYZ-000", System.Globalization.CultureInfo.GetCultureInfo("en-us"), System.Windows.FlowDirection.LeftToRight, new Typeface(this.FontFamily, FontStyles.Normal, FontWeights.Thin, new FontStretch()), this.FontSize, System.Windows.Media.Brushes.Chocolate);
+                DrawingVisual drawingVisual = new DrawingVisual();
+                DrawingContext drawingContext = drawingVisual.RenderOpen();
+                drawingContext.DrawText(watermarkText, new System.Windows.Point(10, 0));
+                drawingContext.DrawText(watermarkText, new System.Windows.Point(10, (int)workPanel.Height - 20));
+                drawingContext.DrawText(watermarkText, new System.Windows.Point((int)workPanel.Width - 50, 0));
+                drawingContext.DrawText(watermarkText, new System.Windows.Point((int)workPanel.Width - 50, (int)workPanel.Height - 20));
+                drawingContext.Close();
+                renderTargetBitmap.Render(drawingVisual);
             }
             // The panel is rendered again after the watermark, so the diagram is composited over
             // the corner text.
@@ -213,22 +213,19 @@ namespace SequenceDiagram
         /// Exports the selected tab as PNG, with or without the watermark. It returns true even
         /// when the dialog is cancelled and only returns false when an exception is caught.
         /// </summary>
-        private bool SaveDiagramm(Boolean vz)
+        private bool SaveDiagramm(Boolean watermark)
         {
             try
             {
-                String filename = "diag";
                 SaveFileDialog saveFileDialog = new SaveFileDialog();
-                saveFileDialog.FileName = System.IO.Path.GetFileNameWithoutExtension(filename);
+                saveFileDialog.FileName = "diag";
                 // Set filter for file extension and default file extension            
                 saveFileDialog.Filter = "Изображение (.png)|*.png";
                 saveFileDialog.DefaultExt = ".png";
                 if (saveFileDialog.ShowDialog() == true && saveFileDialog.FilterIndex == 1)
                 {
-                    if (vz == false) CreateSaveBitmap(Panels[tabCon.SelectedIndex], saveFileDialog.FileName, false);
-                    else CreateSaveBitmap(Panels[tabCon.SelectedIndex], saveFileDialog.FileName, true);
+                    CreateSaveBitmap(Panels[tabCon.SelectedIndex], saveFileDialog.FileName, watermark);
                 }
-                filename = saveFileDialog.FileName;
                 return true;
             }
             catch
@@ -245,13 +242,11 @@ namespace SequenceDiagram
         /// </summary>
         private void ExportToFormat(string path)
         {
-            FileInfo t = new FileInfo(path);
-            using StreamWriter sw = t.CreateText();
-            int countVkladok = Panels.Count();
+            using StreamWriter sw = new FileInfo(path).CreateText();
             // The first line is the tab count. It is followed by one "Vkladka Start" ...
             // "EndVkladka" block per panel, and the header is taken from tabItems at the same
             // index.
-            sw.WriteLine(countVkladok);
+            sw.WriteLine(Panels.Count());
             for (int i = 0; i < Panels.Count(); i++)
             {
                 var panel = Panels[i];
@@ -262,49 +257,42 @@ namespace SequenceDiagram
                 sw.WriteLine(count.ToString());
                 for (int j = 0; j < count; j++)
                 {
-                    LifeLine liifeLine = panel.LifeLines[j];
-                    var Height = liifeLine.Height;
-                    sw.WriteLine(Height.ToString());
-                    var liLeft = Canvas.GetLeft(liifeLine);
-                    sw.WriteLine(liLeft);
-                    var liTop = Canvas.GetTop(liifeLine);
-                    sw.WriteLine(liTop);
+                    LifeLine lifeLine = panel.LifeLines[j];
+                    sw.WriteLine(lifeLine.Height.ToString());
+                    sw.WriteLine(Canvas.GetLeft(lifeLine));
+                    sw.WriteLine(Canvas.GetTop(lifeLine));
                     // Only a true/false flag is stored. On load, "true" calls AddEnding to
                     // recreate the end point.
-                    if (liifeLine.EndPoint != null)
+                    if (lifeLine.EndPoint != null)
                     {
                         sw.WriteLine("true");
                     }
                     else { sw.WriteLine("false"); }
-                    var Textt = liifeLine.text.Text;
-                    sw.WriteLine(Textt);
+                    sw.WriteLine(lifeLine.text.Text);
                     // "Yes"/"No" marks an optional dashed line, and four coordinates follow only
                     // after "Yes". The action block below uses lowercase "yes"/"no", and the
                     // reader compares case-sensitively.
-                    if (liifeLine.ConnectedLine != null)
+                    if (lifeLine.ConnectedLine != null)
                     {
-                        var t2 = liifeLine.ConnectedLine;
+                        var lifeLineLine = lifeLine.ConnectedLine;
                         sw.WriteLine("Yes");
-                        sw.WriteLine(t2.X1.ToString());
-                        sw.WriteLine(t2.Y1.ToString());
-                        sw.WriteLine(t2.X2.ToString());
-                        sw.WriteLine(t2.Y2.ToString());
+                        sw.WriteLine(lifeLineLine.X1.ToString());
+                        sw.WriteLine(lifeLineLine.Y1.ToString());
+                        sw.WriteLine(lifeLineLine.X2.ToString());
+                        sw.WriteLine(lifeLineLine.Y2.ToString());
                     }
                     else { sw.WriteLine("No"); }
-                    int count2 = liifeLine.ConnectedActions.Count;
-                    sw.WriteLine(count2.ToString());
-                    for (int k = 0; k < count2; k++)
+                    int countOfActions = lifeLine.ConnectedActions.Count;
+                    sw.WriteLine(countOfActions.ToString());
+                    for (int k = 0; k < countOfActions; k++)
                     {
                         // The action Id is saved so that messages can be reconnected to their
                         // receiver action by Guid on load.
-                        sw.WriteLine(liifeLine.ConnectedActions[k].Id);
-                        Action action = liifeLine.ConnectedActions[k];
-                        var height2 = action.Height;
-                        sw.WriteLine(height2.ToString());
-                        var actionLeft = Canvas.GetLeft(action);
-                        sw.WriteLine(actionLeft.ToString());
-                        var actionTop = Canvas.GetTop(action);
-                        sw.WriteLine(actionTop.ToString());
+                        Action action = lifeLine.ConnectedActions[k];
+                        sw.WriteLine(action.Id);
+                        sw.WriteLine(action.Height.ToString());
+                        sw.WriteLine(Canvas.GetLeft(action).ToString());
+                        sw.WriteLine(Canvas.GetTop(action).ToString());
                         if (action.ConnectedLine != null)
                         {
                             var actionLine = action.ConnectedLine;
@@ -320,29 +308,25 @@ namespace SequenceDiagram
                         // follow. Only messages whose Source is this action are counted and
                         // written. This records each message once, on its sender, even though the
                         // receiver's ConnectedMessages may also list it.
-                        int countt = action.ConnectedMessages.Count;
-                        int zz = 0;
-                        for (int jj = 0; jj < countt; jj++)
+                        int countOfMessages = action.ConnectedMessages.Count;
+                        int countOfSent = 0;
+                        for (int a = 0; a < countOfMessages; a++)
                         {
-                            if (action.ConnectedMessages[jj].Source.Id == liifeLine.ConnectedActions[k].Id) zz++;
+                            if (action.ConnectedMessages[a].Source.Id == action.Id) countOfSent++;
                         }
-                        sw.WriteLine(zz.ToString());
-                        for (int a = 0; a < countt; a++)
+                        sw.WriteLine(countOfSent.ToString());
+                        for (int a = 0; a < countOfMessages; a++)
                         {
                             Message mess = action.ConnectedMessages[a];
-                            if (mess.Source.Id == liifeLine.ConnectedActions[k].Id)
+                            if (mess.Source.Id == action.Id)
                             {
                                 // The enum is written by name. The reader treats "Synch" as
                                 // synchronous and any other text as asynchronous.
                                 sw.WriteLine(mess.MessageType);
-                                var messLeft = Canvas.GetLeft(mess);
-                                sw.WriteLine(messLeft.ToString());
-                                var messTop = Canvas.GetTop(mess);
-                                sw.WriteLine(messTop.ToString());
-                                var idRecevier = mess.Receiver.Id;
-                                sw.WriteLine(idRecevier);
-                                var messText = mess.Text;
-                                sw.WriteLine(messText);
+                                sw.WriteLine(Canvas.GetLeft(mess).ToString());
+                                sw.WriteLine(Canvas.GetTop(mess).ToString());
+                                sw.WriteLine(mess.Receiver.Id);
+                                sw.WriteLine(mess.Text);
                                 if (mess.ConnectedLine != null)
                                 {
                                     var messLine = mess.ConnectedLine;
@@ -366,12 +350,9 @@ namespace SequenceDiagram
                 for (int j = 0; j < countComment; j++)
                 {
                     Comment com = panel.Comments[j];
-                    var comLeft = Canvas.GetLeft(com);
-                    sw.WriteLine(comLeft.ToString());
-                    var comTop = Canvas.GetTop(com);
-                    sw.WriteLine(comTop.ToString());
-                    var comText = com.text.Text;
-                    sw.WriteLine(comText);
+                    sw.WriteLine(Canvas.GetLeft(com).ToString());
+                    sw.WriteLine(Canvas.GetTop(com).ToString());
+                    sw.WriteLine(com.text.Text);
                     if (com.IsConnected == true)
                     {
                         sw.WriteLine("true");
@@ -407,15 +388,13 @@ namespace SequenceDiagram
         {
             try
             {
-                String filename;
                 OpenFileDialog openFileDialog = new OpenFileDialog();
                 openFileDialog.Filter = "Sqs-sequence (.sqs)|*.sqs";
                 openFileDialog.DefaultExt = ".sqs";
                 if (openFileDialog.ShowDialog() == true)
                 {
-                    filename = openFileDialog.FileName;
-                    using StreamReader sr = new StreamReader(filename);
-                    int CountOfVkladkas = Convert.ToInt32(sr.ReadLine());
+                    using StreamReader sr = new StreamReader(openFileDialog.FileName);
+                    int countOfTabs = Convert.ToInt32(sr.ReadLine());
                     // New lists and a new "+" tab are created rather than clearing the old ones.
                     // The previous tabs are dropped when DataContext is rebound.
                     tabItems = new List<TabItem>();
@@ -426,7 +405,7 @@ namespace SequenceDiagram
                     tabItems.Add(tabAdd);
                     this.tabCon.DataContext = null;
                     this.tabCon.DataContext = tabItems;
-                    for (int vk = 0; vk < CountOfVkladkas; vk++)
+                    for (int vk = 0; vk < countOfTabs; vk++)
                     {
                         // Discards the "Vkladka Start" marker.
                         sr.ReadLine();
@@ -437,16 +416,16 @@ namespace SequenceDiagram
                         List<Guid> receiver = new List<Guid>();
                         List<double> top = new List<double>();
                         List<EMessageType> messType = new List<EMessageType>();
-                        List<String> Mtext = new List<String>();
+                        List<String> messText = new List<String>();
                         // Collects every dashed line recreated in this tab, so that connected
                         // comments can find their line by its end point.
                         List<Line> connectedLines = new List<Line>();
-                        List<String> conLi = new List<String>();
+                        List<String> messLine = new List<String>();
                         List<double> x1 = new List<double>();
                         List<double> y1 = new List<double>();
                         List<double> x2 = new List<double>();
                         List<double> y2 = new List<double>();
-                        int zzaa = 0;
+                        int countOfMessages = 0;
                         int count1 = tabItems.Count;
                         TabItem tab = new TabItem();
                         tab.HeaderTemplate = this.tabCon.FindResource("TabHeader") as DataTemplate;
@@ -460,8 +439,7 @@ namespace SequenceDiagram
                         openEmpty = false;
 
                         tab.MouseDoubleClick += new MouseButtonEventHandler(tab_MouseDoubleClick);
-                        string newTabName = sr.ReadLine();
-                        tab.Header = newTabName;
+                        tab.Header = sr.ReadLine();
 
                         // The tab gets a Name as AddTabItem gives it, not the header, which may not be
                         // a valid Name. So it is always selected, and the panel fetched back by
@@ -476,68 +454,53 @@ namespace SequenceDiagram
                         }
                         else tabCon.SelectedIndex = 0;
                         panel = Panels[tabCon.SelectedIndex];
-                        int countOfLIne = Convert.ToInt32(sr.ReadLine());
-                        for (int i = 0; i < countOfLIne; i++)
+                        int countOfLines = Convert.ToInt32(sr.ReadLine());
+                        for (int i = 0; i < countOfLines; i++)
                         {
-                            LifeLine lift = new LifeLine(panel);
-                            lift.Height = Convert.ToDouble(sr.ReadLine());
-                            var lifeLineLeft = sr.ReadLine();
-                            Canvas.SetLeft(lift, Convert.ToDouble(lifeLineLeft));
-                            Canvas.SetTop(lift, Convert.ToDouble(sr.ReadLine()));
-                            lift.Slot = new Point(Canvas.GetLeft(lift) + 55, Canvas.GetTop(lift) + 25);
+                            LifeLine lifeLine = new LifeLine(panel);
+                            lifeLine.Height = Convert.ToDouble(sr.ReadLine());
+                            Canvas.SetLeft(lifeLine, Convert.ToDouble(sr.ReadLine()));
+                            Canvas.SetTop(lifeLine, Convert.ToDouble(sr.ReadLine()));
+                            lifeLine.Slot = new Point(Canvas.GetLeft(lifeLine) + 55, Canvas.GetTop(lifeLine) + 25);
                             panel.SetLastLifeLinePosition();
-                            var endPoint = sr.ReadLine();
-                            if (endPoint == "true") lift.AddEnding();
-                            var liText = sr.ReadLine();
-                            lift.text.Text = liText;
-                            var connectedLife = sr.ReadLine();
-                            if (connectedLife == "Yes")
+                            if (sr.ReadLine() == "true") lifeLine.AddEnding();
+                            lifeLine.text.Text = sr.ReadLine();
+                            if (sr.ReadLine() == "Yes")
                             {
-                                double connectedLifeX1 = Convert.ToDouble(sr.ReadLine());
-                                double connectedLifeY1 = Convert.ToDouble(sr.ReadLine());
-                                double connectedLifeX2 = Convert.ToDouble(sr.ReadLine());
-                                double connectedLifeY2 = Convert.ToDouble(sr.ReadLine());
-
                                 Line l = new Line();
-                                l.X1 = connectedLifeX1;
-                                l.Y1 = connectedLifeY1;
-                                l.X2 = connectedLifeX2;
-                                l.Y2 = connectedLifeY2;
-                                Double[] mas = { 3, 1 };
-                                l.StrokeDashArray = new DoubleCollection(mas);
+                                l.X1 = Convert.ToDouble(sr.ReadLine());
+                                l.Y1 = Convert.ToDouble(sr.ReadLine());
+                                l.X2 = Convert.ToDouble(sr.ReadLine());
+                                l.Y2 = Convert.ToDouble(sr.ReadLine());
+                                Double[] dashValues = { 3, 1 };
+                                l.StrokeDashArray = new DoubleCollection(dashValues);
                                 l.Stroke = System.Windows.Media.Brushes.Black;
                                 l.StrokeThickness = 1;
-                                lift.ConnectedLine = l;
+                                lifeLine.ConnectedLine = l;
                                 Panel.SetZIndex(l, 0);
                                 panel.Children.Add(l);
                                 connectedLines.Add(l);
                             }
-                            int n = Convert.ToInt32(sr.ReadLine());
-                            for (int j = 0; j < n; j++)
+                            int countOfActions = Convert.ToInt32(sr.ReadLine());
+                            for (int j = 0; j < countOfActions; j++)
                             {
-                                Guid guid_a = new Guid(sr.ReadLine());
-                                Action act = new Action(lift);
-                                act.Id = guid_a;
-                                double act_h = Convert.ToDouble(sr.ReadLine());
-                                act.Height = act_h;
+                                Guid actionId = new Guid(sr.ReadLine());
+                                Action act = new Action(lifeLine);
+                                act.Id = actionId;
+                                act.Height = Convert.ToDouble(sr.ReadLine());
                                 double actLeft = Convert.ToDouble(sr.ReadLine());
                                 Canvas.SetLeft(act, actLeft);
                                 Canvas.SetTop(act, Convert.ToDouble(sr.ReadLine()));
                                 act.Slot = new Point(actLeft + act.MaxWidth / 2, Canvas.GetTop(act) + act.Height / 2);
-                                var actLine = sr.ReadLine();
-                                if (actLine == "yes")
+                                if (sr.ReadLine() == "yes")
                                 {
-                                    double lX1 = Convert.ToDouble(sr.ReadLine());
-                                    double lY1 = Convert.ToDouble(sr.ReadLine());
-                                    double lX2 = Convert.ToDouble(sr.ReadLine());
-                                    double lY2 = Convert.ToDouble(sr.ReadLine());
                                     Line ln = new Line();
-                                    ln.X1 = lX1;
-                                    ln.Y1 = lY1;
-                                    ln.X2 = lX2;
-                                    ln.Y2 = lY2;
-                                    Double[] mass = { 3, 1 };
-                                    ln.StrokeDashArray = new DoubleCollection(mass);
+                                    ln.X1 = Convert.ToDouble(sr.ReadLine());
+                                    ln.Y1 = Convert.ToDouble(sr.ReadLine());
+                                    ln.X2 = Convert.ToDouble(sr.ReadLine());
+                                    ln.Y2 = Convert.ToDouble(sr.ReadLine());
+                                    Double[] dashValues = { 3, 1 };
+                                    ln.StrokeDashArray = new DoubleCollection(dashValues);
                                     ln.Stroke = System.Windows.Media.Brushes.Black;
                                     ln.StrokeThickness = 1;
                                     act.ConnectedLine = ln;
@@ -545,44 +508,40 @@ namespace SequenceDiagram
                                     panel.Children.Add(ln);
                                     connectedLines.Add(ln);
                                 }
-                                zzaa = Convert.ToInt32(sr.ReadLine());
-                                for (int z = 0; z < zzaa; z++)
+                                countOfMessages = Convert.ToInt32(sr.ReadLine());
+                                for (int z = 0; z < countOfMessages; z++)
                                 {
-                                    String Messg = sr.ReadLine();
+                                    String messTypeName = sr.ReadLine();
                                     var mestype = EMessageType.Synch;
-                                    if (Messg == "Synch")
+                                    if (messTypeName == "Synch")
                                         mestype = EMessageType.Synch;
                                     else mestype = EMessageType.Asynch;
                                     var mesLeft = Convert.ToDouble(sr.ReadLine());
-                                    var messTop = Convert.ToDouble(sr.ReadLine());
-                                    top.Add(messTop);
-                                    var receive = new Guid(sr.ReadLine());
-                                    receiver.Add(receive);
-                                    source.Add(guid_a);
+                                    top.Add(Convert.ToDouble(sr.ReadLine()));
+                                    receiver.Add(new Guid(sr.ReadLine()));
+                                    source.Add(actionId);
                                     messType.Add(mestype);
-                                    var messText = sr.ReadLine();
-                                    Mtext.Add(messText);
-                                    var lineee = sr.ReadLine();
-                                    if (lineee == "Yes")
+                                    messText.Add(sr.ReadLine());
+                                    if (sr.ReadLine() == "Yes")
                                     {
-                                        conLi.Add("yes");
-                                        var s1 = Convert.ToDouble(sr.ReadLine());
-                                        x1.Add(s1); var s2 = Convert.ToDouble(sr.ReadLine()); y1.Add(s2);
-                                        var s3 = Convert.ToDouble(sr.ReadLine()); x2.Add(s3);
-                                        var s4 = Convert.ToDouble(sr.ReadLine()); y2.Add(s4);
+                                        messLine.Add("yes");
+                                        x1.Add(Convert.ToDouble(sr.ReadLine()));
+                                        y1.Add(Convert.ToDouble(sr.ReadLine()));
+                                        x2.Add(Convert.ToDouble(sr.ReadLine()));
+                                        y2.Add(Convert.ToDouble(sr.ReadLine()));
                                     }
                                     else
                                     {
                                         // Messages without a line still get -1 placeholders, so
                                         // x1/y1/x2/y2 stay index-aligned with the other buffered
                                         // lists.
-                                        conLi.Add("no"); x1.Add(-1); y1.Add(-1);
+                                        messLine.Add("no"); x1.Add(-1); y1.Add(-1);
                                         x2.Add(-1); y2.Add(-1);
                                     }
                                 }
                             }
                             // Новый фокус встанет под самым нижним, как после перетаскивания.
-                            lift.SetLastActionPoint();
+                            lifeLine.SetLastActionPoint();
                         }
                         // Resolves each buffered message's source and receiver actions by Guid
                         // across all lifelines of this panel. If an Id matches none, s or r stays
@@ -615,7 +574,7 @@ namespace SequenceDiagram
                                 }
                             }
                             Message newMessage = new Message(s, r, messType[lk]);
-                            newMessage.Text = Mtext[lk];
+                            newMessage.Text = messText[lk];
 
 
                             // Only Top is restored. The saved Left value is read but not applied, as
@@ -623,15 +582,15 @@ namespace SequenceDiagram
                             Canvas.SetTop(newMessage, top[lk]);
                             newMessage.Slot = new Point(Canvas.GetLeft(newMessage) + newMessage.Width / 2, top[lk] + newMessage.Height / 2 + 10);
                             newMessage.UpdateText();
-                            if (conLi[lk] == "yes")
+                            if (messLine[lk] == "yes")
                             {
                                 Line l = new Line();
                                 l.X1 = x1[lk];
                                 l.Y1 = y1[lk];
                                 l.X2 = x2[lk];
                                 l.Y2 = y2[lk];
-                                Double[] mass = { 3, 1 };
-                                l.StrokeDashArray = new DoubleCollection(mass);
+                                Double[] dashValues = { 3, 1 };
+                                l.StrokeDashArray = new DoubleCollection(dashValues);
                                 l.Stroke = System.Windows.Media.Brushes.Black;
                                 l.StrokeThickness = 1;
                                 newMessage.ConnectedLine = l;
@@ -648,27 +607,25 @@ namespace SequenceDiagram
                             Canvas.SetLeft(com, cleft);
                             var ctop = Convert.ToDouble(sr.ReadLine());
                             Canvas.SetTop(com, ctop);
-                            var ctext = sr.ReadLine();
-                            com.text.Text = ctext;
+                            com.text.Text = sr.ReadLine();
                             panel.Comments.Add(com);
                             panel.Children.Add(com);
                             com.Slot = new Point(cleft + 55, ctop + 25);
-                            var coonnC = sr.ReadLine();
-                            if (coonnC == "true")
+                            if (sr.ReadLine() == "true")
                             {
-                                var coonnX = Convert.ToDouble(sr.ReadLine());
-                                var coonnY = Convert.ToDouble(sr.ReadLine());
+                                var slotX = Convert.ToDouble(sr.ReadLine());
+                                var slotY = Convert.ToDouble(sr.ReadLine());
                                 com.IsConnected = true;
                                 for (int j = 0; j < connectedLines.Count; j++)
                                 {
                                     // Matching uses exact double equality against the line's end
                                     // point. It works because both values come from the same saved
                                     // text; if several lines match, the last one wins.
-                                    if (coonnX == connectedLines[j].X2 && coonnY == connectedLines[j].Y2)
+                                    if (slotX == connectedLines[j].X2 && slotY == connectedLines[j].Y2)
                                     {
                                         com.ConnectedLine = connectedLines[j];
-                                        com.Slot.X = coonnX;
-                                        com.Slot.Y = coonnY;
+                                        com.Slot.X = slotX;
+                                        com.Slot.Y = slotY;
                                     }
                                 }
 
@@ -680,7 +637,6 @@ namespace SequenceDiagram
                     }
                     sr.Close();
                 }
-                filename = openFileDialog.FileName;
             }
             catch
             {
@@ -697,22 +653,18 @@ namespace SequenceDiagram
         {
             try
             {
-                String filename = "diag";
                 SaveFileDialog saveFileDialog = new SaveFileDialog();
-                saveFileDialog.FileName = System.IO.Path.GetFileNameWithoutExtension(filename);
+                saveFileDialog.FileName = "diag";
                 // Set filter for file extension and default file extension            
                 saveFileDialog.Filter = "Sqs-sequence (.sqs)|*.sqs";
                 saveFileDialog.DefaultExt = ".sqs";
                 // The filter has a single entry, so FilterIndex == 1 holds whenever the dialog is
                 // confirmed.
-                saveFileDialog.Filter = "Sqs-sequence (.sqs)|*.sqs";
                 if (saveFileDialog.ShowDialog() == true && saveFileDialog.FilterIndex == 1)
                 {
                     // Save document
-                    string path = saveFileDialog.FileName;
-                    ExportToFormat(path);
+                    ExportToFormat(saveFileDialog.FileName);
                 }
-                filename = saveFileDialog.FileName;
             }
             catch
             {
