@@ -10,7 +10,7 @@ namespace SequenceDiagram
     /// </summary>
     public partial class TabName : Window
     {
-        public bool rename; public string str, tmp; public int i;
+        public bool rename; public string oldHeader; public int index;
         public List<TabItem> tabItems;
         public TabName()
         {
@@ -23,12 +23,11 @@ namespace SequenceDiagram
         /// </summary>
         private void button1_Click(object sender, RoutedEventArgs e)
         {
-                tabItems = new List<TabItem>();
                 MainWindow win = (MainWindow)Application.Current.Windows.OfType<Window>().Where(x => x.Name == "MainWin").
                                                                  FirstOrDefault();
                 tabItems = win.tabItems;
-                i = win.tabCon.SelectedIndex;
-                tmp = tabItems[i].Header.ToString();
+                index = win.tabCon.SelectedIndex;
+                oldHeader = tabItems[index].Header.ToString();
                 string str = txtTitle.Text.Trim();
                 // The duplicate check uses the trimmed name. The empty check uses the name with
                 // all spaces removed, so a name of only spaces is refused.
@@ -39,7 +38,7 @@ namespace SequenceDiagram
                 {
                     // The tab's own header is blanked so that keeping the same name on rename is
                     // not a duplicate.
-                    tabItems[i].Header="";
+                    tabItems[index].Header="";
                     result = tabItems.Find(t => t.Header.ToString() == txtTitle.Text.Trim());
                 }
                 // Without rename, a duplicate only shows the message and sets no DialogResult, so
@@ -48,9 +47,9 @@ namespace SequenceDiagram
                 {
                     System.Windows.Forms.MessageBox.Show("Такая вкладка уже существует");
                     if (rename)
-                        if (tmp != null)
+                        if (oldHeader != null)
                         {
-                            tabItems[i].Header = tmp;
+                            tabItems[index].Header = oldHeader;
                             return;
                         }
                 }
@@ -66,13 +65,13 @@ namespace SequenceDiagram
         private void button2_Click(object sender, RoutedEventArgs e)
         {
             this.DialogResult = false;
-            // tmp is set only once OK has been pressed, so cancelling before that leaves the
+            // oldHeader is set only once OK has been pressed, so cancelling before that leaves the
             // header untouched.
             if (rename)
-                if (tmp != null)
+                if (oldHeader != null)
                 {
                     rename = false;
-                    tabItems[i].Header = tmp;
+                    tabItems[index].Header = oldHeader;
                 }
         }
     }

@@ -5,16 +5,16 @@ namespace SequenceDiagram
 	{
 		public class tBlock:INotifyPropertyChanged
 		{
-			private string tCh ;private int tChi;
+			private string textValue;
 			/// <summary>
 			/// The setter always raises a change for "text", even when the value is the same.
 			/// </summary>
 			public string text
 			{
-				get { return tCh; }
+				get { return textValue; }
 				set 
 				{
-					{ tCh = value; OnPropertyChanged(new PropertyChangedEventArgs("text")); }
+					{ textValue = value; OnPropertyChanged(new PropertyChangedEventArgs("text")); }
 				}
 			}
 			public event PropertyChangedEventHandler PropertyChanged;

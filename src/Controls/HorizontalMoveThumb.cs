@@ -29,7 +29,6 @@ namespace SequenceDiagram.Controls
             if (item != null)
             {
                 double HorizontalPos = Canvas.GetLeft(item);
-                double VerticalPos = Canvas.GetTop(item);
                
                 // Attached items follow with fixed offsets. With the lifeline at Left 100, the end
                 // point goes to 142.5 and every action to 147.5.

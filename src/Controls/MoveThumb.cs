@@ -24,8 +24,6 @@ namespace SequenceDiagram.Controls
         private void MoveThumb_DragCompleted(object sender, DragCompletedEventArgs e)
         {
             var element = this.DataContext as SequenceDiagram.Elements.Comment;
-            var currentTop = Canvas.GetTop(element);
-            var currentLeft = Canvas.GetLeft(element);
             // The allowed drop area is left 0 to panel width minus 120 and top 0 to height minus
             // 240. Outside it the comment returns to where the drag began, so on an 800-wide
             // panel, left 700 is sent back.
@@ -48,8 +46,8 @@ namespace SequenceDiagram.Controls
         private void MoveThumb_DragStarted(object sender, DragStartedEventArgs e)
         {
             var element = this.DataContext as SequenceDiagram.Elements.Comment;
-            OldTopPosition = (double)Canvas.GetTop(element);
-            OldLeftPosition = (double)Canvas.GetLeft(element);
+            OldTopPosition = Canvas.GetTop(element);
+            OldLeftPosition = Canvas.GetLeft(element);
         }
         private void MoveThumb_DragDelta(object sender, DragDeltaEventArgs e)
         {

@@ -47,7 +47,6 @@ namespace SequenceDiagram.Controls
                 if (item != null)
                 {
                     #region Check position
-                    double HorizontalPos = Canvas.GetLeft(item);
                     double VerticalPos = Canvas.GetTop(item);
                     // A message moves only while Top + change + 5 > FromTop and Top + change <
                     // NonTop. With FromTop 100 and NonTop 200, Top 120 with change -20 gives 105

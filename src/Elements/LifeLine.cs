@@ -291,8 +291,7 @@ namespace SequenceDiagram.Elements
         {
             if (this.EndPoint == null)
             {
-                var delete = new Ending(this);
-                this.EndPoint = delete;
+                this.EndPoint = new Ending(this);
                 this.EndPoint.Style = (Style)this.FindResource("EndingStyle");
                 this.EndPoint.IsHitTestVisible = true;
                 // The ending's centre lines up with the lifeline centre: 42.5 + 12.5 = 55, which
@@ -338,7 +337,6 @@ namespace SequenceDiagram.Elements
             int low = 0;
             for (int i = 1; i < ConnectedActions.Count; i++)
             {
-                double tmp = Canvas.GetTop(ConnectedActions[i]);
                 if (Canvas.GetTop(ConnectedActions[low]) > Canvas.GetTop(ConnectedActions[i]))
                     this.MinHeight = Canvas.GetTop(ConnectedActions[low]) + ConnectedActions[low].ActualHeight-20;
                 else
